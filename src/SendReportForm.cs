@@ -101,7 +101,7 @@ namespace MusicBox
                 HttpClient httpClient = new();
                 // Result blocks the UI thread until the reply arrives; any status other than OK,
                 // including other 2xx codes, is treated as a failure below.
-                HttpResponseMessage responce = httpClient.PostAsync("https://reports-host.example/assets/php/api.php", content).Result;
+                HttpResponseMessage responce = httpClient.PostAsync(Properties.Settings.Default.ReportURL, content).Result;
                 string resultContent = responce.Content.ReadAsStringAsync().Result;
                 if (responce.StatusCode != System.Net.HttpStatusCode.OK)
                 {

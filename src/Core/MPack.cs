@@ -300,7 +300,7 @@ namespace MusicBox.Core
                     Directory.Delete(TempDir, true);
                 Directory.CreateDirectory(TempDir);
 
-                ZipFile.ExtractToDirectory(file.FullName, TempDir, true);
+                ZipFile.ExtractToDirectory(file.FullName, TempDir);
 
                 tracks.Clear();
                 Groups.Clear();
@@ -664,7 +664,7 @@ namespace MusicBox.Core
                 public TrackGroup() { }
                 public TrackGroup(TrackGroup clone)
                 {
-                    Name = new string(clone.Name);
+                    Name = new string(clone.Name.ToCharArray());
                     Color = clone.Color;
                 }
                 public TrackGroup(JObject json)

@@ -13,8 +13,8 @@ namespace MusicBox.Core
 {
     public static class Updater
     {
-        public const string UpdaterFilesURL = "https://updates.example/files/updater.zip";
-        public const string UpdateURL = "https://updates.example/files/win/current.json";
+        public static string UpdaterFilesURL => Properties.Settings.Default.UpdaterFilesURL;
+        public static string UpdateURL => Properties.Settings.Default.UpdateURL;
         public delegate void progress(float progress);
         public static event progress onProgressChanged;
 
@@ -119,7 +119,7 @@ namespace MusicBox.Core
         private static bool IsInsideDirectory(string baseDir, string target)
         {
             var root = Path.GetFullPath(baseDir);
-            if (!root.EndsWith(Path.DirectorySeparatorChar))
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 root += Path.DirectorySeparatorChar;
             return Path.GetFullPath(target).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }

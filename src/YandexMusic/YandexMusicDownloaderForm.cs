@@ -205,7 +205,7 @@ namespace MusicBox.YandexMusic
                     {
                         // ParseURL encodes a playlist as owner#number, so for users/u1/playlists/3
                         // the id u1#3 splits into GetPlaylist("u1", "3").
-                        var _model = model.id.Split("#");
+                        var _model = model.id.Split('#');
                         var playlist = client?.GetPlaylist(_model[0], _model[1]).Tracks;
                         if (playlist != null)
                         {
@@ -592,7 +592,6 @@ namespace MusicBox.YandexMusic
             Text = "YandexMusicDownloaderForm";
             FormClosing += new FormClosingEventHandler(YandexMusicDownloaderForm_FormClosing);
             Load += new EventHandler(YandexMusicDownloaderForm_Load);
-            DpiChanged += new DpiChangedEventHandler(YandexMusicDownloaderForm_DpiChanged);
             ResumeLayout(false);
             PerformLayout();
         }

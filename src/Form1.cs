@@ -34,7 +34,6 @@ namespace MusicBox
             InitializeComponent();
             pack.OnLoadDone += Pack_OnLoadDone;
             pack.OnSaveDone += () => SetState("Пак сохранен");
-            Updater.onProgressChanged += Updater_onProgressChanged;
         }
 
         /// <summary>
@@ -82,6 +81,7 @@ namespace MusicBox
         private void Form1_Shown(object sender, EventArgs e)
         {
             Logger.Info($"MusicBox {Version} запущен");
+            Updater.onProgressChanged += Updater_onProgressChanged;
             Updater.Check(this);
         }
 

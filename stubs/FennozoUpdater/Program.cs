@@ -10,19 +10,24 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 
 static class Program
 {
     static int Main(string[] args)
     {
         string Arg(string name) => args.FirstOrDefault(a => a.StartsWith($"-{name}="))?.Substring(name.Length + 2);
-        try
-        {
-            Process.GetProcessById(int.Parse(Arg("pid"))).WaitForExit();
-        }
-        catch (ArgumentException) { } // the process has already ended
+        int pid = int.Parse(Arg("pid"));
+        while (Process.GetProcesses().Any(p => p.Id == pid)) // Mono cannot wait for a process that is not its child
+            Thread.Sleep(200);
         string dir = AppDomain.CurrentDomain.BaseDirectory;
-        var config = JObject.Parse(File.ReadAllText(Path.Combine(dir, "UpdateConfig.json")));
+        string configFile = Path.Combine(dir, "UpdateConfig.json");
+        if (!File.Exists(configFile))
+        {
+            Console.Error.WriteLine("FennozoUpdater: no UpdateConfig.json");
+            return 1;
+        }
+        var config = JObject.Parse(File.ReadAllText(configFile));
         string Md5(string file)
         {
             using var md5 = MD5.Create();

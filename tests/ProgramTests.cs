@@ -123,7 +123,7 @@ namespace MusicBox.Tests
             finally
             {
                 // The updater started above waits for this process to end; with no config it then stops.
-                Ui.Fresh("UpdateConfig.json");
+                ResetUpdates();
             }
         }
 

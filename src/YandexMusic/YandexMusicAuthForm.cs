@@ -1,4 +1,3 @@
-using MusicBox.Core;
 using MusicBox.Properties;
 using System;
 using System.Collections.Generic;

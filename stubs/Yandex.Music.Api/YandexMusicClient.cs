@@ -38,13 +38,11 @@ namespace Yandex.Music.Api.Models
     {
         internal Client.YandexMusicClient Client;
         public string Id { get; set; }
-        public string Title { get; set; }
         public List<List<YTrack>> Volumes { get; set; }
     }
 
     public class YPlaylist
     {
-        public string Title { get; set; }
         public List<YTrack> Tracks { get; set; } = new();
     }
 }
@@ -76,7 +74,7 @@ namespace Yandex.Music.Client
 
         public YPlaylist GetPlaylist(string user, string kind)
             => Get($"users/{user}/playlists/{kind}") is JObject json
-                ? new YPlaylist { Title = (string)json["title"], Tracks = json["tracks"].Select(ToTrack).ToList() }
+                ? new YPlaylist { Tracks = json["tracks"].Select(ToTrack).ToList() }
                 : null;
 
         public YTrack GetTrack(string id)
@@ -86,7 +84,6 @@ namespace Yandex.Music.Client
         {
             Client = this,
             Id = (string)json["id"],
-            Title = (string)json["title"],
             Volumes = json["volumes"]?.Select(v => v.Select(ToTrack).ToList()).ToList()
         };
 

@@ -74,8 +74,7 @@ namespace MusicBox
             }
             textBox2.BackColor = Color.White;
             string cont = textBox2.Text;
-            // With the box ticked, the whole log file is read here, so a missing or locked file
-            // throws before SendReport runs.
+            // With the box ticked, the whole log file is read here; a missing log is sent empty.
             SendReport(nm, cont, richTextBox1.Text, checkBox1.Checked ? Base64EncodeFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", "debug.log")) : "");
         }
 
@@ -98,10 +97,10 @@ namespace MusicBox
                 });
             try
             {
-                HttpClient httpClient = new();
+                using HttpClient httpClient = new();
                 // Result blocks the UI thread until the reply arrives; any status other than OK,
                 // including other 2xx codes, is treated as a failure below.
-                HttpResponseMessage responce = httpClient.PostAsync(Properties.Settings.Default.ReportURL, content).Result;
+                using HttpResponseMessage responce = httpClient.PostAsync(Properties.Settings.Default.ReportURL, content).Result;
                 string resultContent = responce.Content.ReadAsStringAsync().Result;
                 if (responce.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -172,7 +171,7 @@ namespace MusicBox
 
         private string Base64EncodeFile(string path)
         {
-            return Convert.ToBase64String(File.ReadAllBytes(path));
+            return File.Exists(path) ? Convert.ToBase64String(File.ReadAllBytes(path)) : "";
         }
 
         private void SendReportForm_Load(object sender, EventArgs e)

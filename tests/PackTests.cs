@@ -98,6 +98,23 @@ namespace MusicBox.Tests
         }
 
         [Fact]
+        public void SaveAndBackupKeepEqualNamesFromOtherFiles()
+        {
+            var pack = new MPack();
+            pack.Add(Track("a", new TrackGroup()));
+            pack.Add(new MPTrack { Name = "a", FileName = Ui.Wav(Path.Combine(Ui.TempDir(), "a.wav"), 2) });
+            pack.Add(pack[0]);
+            pack.SaveAsMPack(Path.Combine(dir, "same.mpack"));
+            pack.SaveAsBackup();
+            foreach (var file in new[] { Path.Combine(dir, "same.mpack"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".backups", "backup.mpack") })
+            {
+                MPack loaded = null;
+                Assert.Empty(Ui.Run(() => loaded = new MPack(file)));
+                Assert.Equal(new[] { 1, 2, 1 }, loaded.Tracks().Select(t => (int)t.Duration.TotalSeconds));
+            }
+        }
+
+        [Fact]
         public void ZipExportNumbersTracksByGroupAndWritesM3u8()
         {
             var group = new TrackGroup { Name = "A" };
@@ -156,6 +173,7 @@ namespace MusicBox.Tests
             var copy = new MPTrack(JObject.Parse(track.ToString()));
             Assert.Equal(track.ToString(), copy.ToString());
             Assert.Equal(TimeSpan.FromSeconds(3), copy.Duration);
+            using (File.Open(copy.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             Assert.Equal("#0A141E", copy.Group.ToJson()["group_color"]);
 
             var dark = copy.Group.GetFormat();

@@ -4,6 +4,7 @@ using MusicBox.YandexMusic;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -60,6 +61,11 @@ namespace MusicBox.Tests
             Assert.Equal("Иван", report["name"]);
             Assert.Equal("placeholder", report["auth"]);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Base, "log", "debug.log")), Convert.FromBase64String((string)report["log"]));
+
+            File.Delete(Path.Combine(Base, "log", "debug.log"));
+            form = ReportForm("Иван", "ivan@example.org", out _);
+            Assert.Equal(new[] { "Сообщение отправлено успешно" }, Ui.Run(() => Ui.Click(form, "button1")));
+            Assert.Equal("", JObject.Parse(File.ReadAllText(Directory.GetFiles(server.Received).Max()))["log"]);
         }
 
         [Fact]
@@ -141,8 +147,15 @@ namespace MusicBox.Tests
             }
             Ui.Run(() => Updater.Check(form), () => Status(form) == "Ошибка обновления");
             Assert.True(Ui.Find<MenuStrip>(form, "menuStrip1").Enabled);
-            form.Close();
+
             File.Delete(Path.Combine(Base, "FennozoUpdater.exe"));
+            form.SetState("");
+            using (var server = new StubServer())
+            {
+                Settings.Default["UpdaterFilesURL"] = server.Url + "files/win/current.json";
+                Ui.Run(() => Updater.Check(form), () => Status(form) == "Ошибка обновления");
+            }
+            form.Close();
         }
 
         static YandexMusicDownloaderForm Downloader(string token)
@@ -204,10 +217,38 @@ namespace MusicBox.Tests
         }
 
         [Fact]
+        public void YandexLookupErrorIsShownAndClosingWhileSavingAsks()
+        {
+            using var server = new StubServer();
+            var form = Downloader("token-ivan");
+            var link = Ui.Find<TextBox>(form, "textBox1");
+            Ui.Pump(() => link.Enabled);
+            link.Text = "https://music.yandex.ru/users/ivan/playlists/99";
+            Assert.StartsWith("Произошла ошибка", Ui.Run(() => Ui.Click(form, "button2")).Single());
+
+            // The playlist holds one track twice, so both saves go to one named pipe and each waits for its reader.
+            var dir = Ui.TempDir();
+            var file = Path.Combine(dir, "Альфа - Первый.mp3");
+            Process.Start("mkfifo", $"\"{file}\"").WaitForExit();
+            void Drain() => Process.Start("dd", $"if=\"{file}\" of=/dev/null status=none").WaitForExit();
+            link.Text = "https://music.yandex.ru/users/ivan/playlists/4";
+            Ui.Run(() => Ui.Click(form, "button2"), path: dir);
+            Drain();
+            var texts = Ui.Run(form.Close);
+            Drain();
+            var end = DateTime.Now.AddSeconds(1);
+            Ui.Pump(() => DateTime.Now > end);
+            Assert.Equal(new[] { "" }, texts);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
         public void YandexLinksParse()
         {
             Assert.Equal((YandexParser.IDType.Track, "456"), YandexParser.ParseURL("https://music.yandex.ru/album/123/track/456"));
             Assert.Equal((YandexParser.IDType.Album, "123"), YandexParser.ParseURL("https://music.yandex.ru/album/123"));
+            Assert.Equal((YandexParser.IDType.Track, "456"), YandexParser.ParseURL("https://music.yandex.ru/album/123/track/456?utm_medium=copy_link"));
+            Assert.Equal((YandexParser.IDType.Album, "123"), YandexParser.ParseURL("https://music.yandex.ru/album/123/"));
             Assert.Equal((YandexParser.IDType.Playlist, "u1#3"), YandexParser.ParseURL("https://music.yandex.ru/users/u1/playlists/3"));
             Assert.Equal((YandexParser.IDType.Incorrect, ""), YandexParser.ParseURL("http://music.yandex.ru/album/1"));
             Assert.Equal((YandexParser.IDType.Incorrect, (string)null), YandexParser.ParseURL(""));

@@ -147,11 +147,13 @@ namespace MusicBox.Core
                     using (ZipArchive archive = new(zipFile, ZipArchiveMode.Create))
                     {
                         JArray tracksArray = new();
-                        List<string> existsTracks = new();
+                        Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
                         foreach (MPTrack track in tracks)
                         {
                             string name = track.Name + new FileInfo(track.FileName).Extension;
-                            if (!existsTracks.Contains(name))
+                            for (int i = 1; existsTracks.TryGetValue(name, out string source) && source != track.FileName; i++)
+                                name = $"{track.Name} ({i}){new FileInfo(track.FileName).Extension}";
+                            if (!existsTracks.ContainsKey(name))
                             {
                                 ZipArchiveEntry writerFile = archive.CreateEntry(name);
                                 byte[] data = File.ReadAllBytes(track.FileName);
@@ -159,10 +161,10 @@ namespace MusicBox.Core
                                 {
                                     writer.Write(data);
                                 }
-                                existsTracks.Add(name);
+                                existsTracks.Add(name, track.FileName);
                             }
                             MPTrack cloneTrack = new(track);
-                            cloneTrack.FileName = track.Name + new FileInfo(track.FileName).Extension;
+                            cloneTrack.FileName = name;
                             tracksArray.Add(cloneTrack.ToJObject());
                         }
                         ZipArchiveEntry infoFile = archive.CreateEntry("info.json");
@@ -408,18 +410,26 @@ namespace MusicBox.Core
                     using (ZipArchive archive = new(zipFile, ZipArchiveMode.Create))
                     {
                         JArray tracksArray = new();
+                        Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
                         foreach (MPTrack track in tracks)
                         {
-                            ZipArchiveEntry writerFile = archive.CreateEntry(track.Name + new FileInfo(track.FileName).Extension);
-                            byte[] data = File.ReadAllBytes(track.FileName);
-                            using (BinaryWriter writer = new(writerFile.Open()))
+                            string name = track.Name + new FileInfo(track.FileName).Extension;
+                            for (int i = 1; existsTracks.TryGetValue(name, out string source) && source != track.FileName; i++)
+                                name = $"{track.Name} ({i}){new FileInfo(track.FileName).Extension}";
+                            if (!existsTracks.ContainsKey(name))
                             {
-                                writer.Write(data);
+                                ZipArchiveEntry writerFile = archive.CreateEntry(name);
+                                byte[] data = File.ReadAllBytes(track.FileName);
+                                using (BinaryWriter writer = new(writerFile.Open()))
+                                {
+                                    writer.Write(data);
 
+                                }
+                                existsTracks.Add(name, track.FileName);
                             }
                             MPTrack cloneTrack = new(track)
                             {
-                                FileName = track.Name + new FileInfo(track.FileName).Extension
+                                FileName = name
                             };
                             tracksArray.Add(cloneTrack.ToJObject());
                         }
@@ -594,7 +604,11 @@ namespace MusicBox.Core
             /// </summary>
             public TimeSpan Duration
             {
-                get => new AudioFileReader(FileName).TotalTime;
+                get
+                {
+                    using AudioFileReader reader = new(FileName);
+                    return reader.TotalTime;
+                }
             }
 
             public ushort Delay { get; set; }

@@ -23,29 +23,28 @@ namespace MusicBox.Core
         {
             // check and download updater
             var pPaht = AppDomain.CurrentDomain.BaseDirectory;
-            if (new DirectoryInfo(pPaht).GetFiles("*.exe").FirstOrDefault(x => x.Name.StartsWith("FennozoUpdater")) == null)
-            {
-                Directory.CreateDirectory(Path.Combine(pPaht, "updates"));
-                var fileUpdater = Path.Combine(pPaht, "updates", "updater.zip");
-                if (!await DownloadFile(UpdaterFilesURL, fileUpdater))
-                    return;
-                UnzipFile(fileUpdater, pPaht);
-                using StreamWriter s = new StreamWriter(Path.Combine(pPaht, "UpdateConfig.json"));
-
-                JObject update = new()
-                {
-                    { "program", "MusicBox" },
-                    { "zip_path", "./updates" },
-                    { "use_md5", true},
-                    { "auto_restart", true},
-                };
-
-                s.Write(update.ToShortString());
-            }
-
-
             try
             {
+                if (new DirectoryInfo(pPaht).GetFiles("*.exe").FirstOrDefault(x => x.Name.StartsWith("FennozoUpdater")) == null)
+                {
+                    Directory.CreateDirectory(Path.Combine(pPaht, "updates"));
+                    var fileUpdater = Path.Combine(pPaht, "updates", "updater.zip");
+                    if (!await DownloadFile(UpdaterFilesURL, fileUpdater))
+                        return;
+                    UnzipFile(fileUpdater, pPaht);
+                    using StreamWriter s = new StreamWriter(Path.Combine(pPaht, "UpdateConfig.json"));
+
+                    JObject update = new()
+                    {
+                        { "program", "MusicBox" },
+                        { "zip_path", "./updates" },
+                        { "use_md5", true},
+                        { "auto_restart", true},
+                    };
+
+                    s.Write(update.ToShortString());
+                }
+
                 string link = "";
                 string md5 = "";
 

@@ -62,7 +62,7 @@ namespace MusicBox.YandexMusic
         {
             try
             {
-                var frm = new YandexMusicAuthForm(ParentMainForm);
+                using var frm = new YandexMusicAuthForm(ParentMainForm);
                 var dialogResult = frm.ShowDialog();
                 if (dialogResult == DialogResult.OK && frm.authParams.ContainsKey("access_token"))
                 {
@@ -177,48 +177,58 @@ namespace MusicBox.YandexMusic
             if (model.id == null)
                 return;
 
-            switch (model.type)
+            // A failed album or playlist lookup reaches Wait as an AggregateException.
+            try
             {
-                case YandexParser.IDType.Track:
-                    idsToDownload.Add(model.id);
-                    break;
-                case YandexParser.IDType.Album:
+                switch (model.type)
+                {
+                    case YandexParser.IDType.Track:
+                        idsToDownload.Add(model.id);
+                        break;
+                    case YandexParser.IDType.Album:
                     
-                    // The album is fetched on a task, and Wait blocks the UI thread until it is
-                    // done; its volumes are nested track lists, flattened here into one id list.
-                    Task taskAlbum = new Task(() =>
-                    {
-                        var album = client?.GetAlbum(model.id)?.WithTracks().Volumes;
-                        if (album != null)
+                        // The album is fetched on a task, and Wait blocks the UI thread until it is
+                        // done; its volumes are nested track lists, flattened here into one id list.
+                        Task taskAlbum = new Task(() =>
                         {
-                            foreach (var album2 in album)
-                                foreach (var track in album2)
+                            var album = client?.GetAlbum(model.id)?.WithTracks().Volumes;
+                            if (album != null)
+                            {
+                                foreach (var album2 in album)
+                                    foreach (var track in album2)
+                                        idsToDownload.Add(track.Id);
+                            }
+                        });
+                        taskAlbum.Start();
+                        taskAlbum.Wait();
+                        break;
+                    case YandexParser.IDType.Playlist:
+                    
+                        Task taskPlaylist = new Task(() =>
+                        {
+                            // ParseURL encodes a playlist as owner#number, so for users/u1/playlists/3
+                            // the id u1#3 splits into GetPlaylist("u1", "3").
+                            var _model = model.id.Split('#');
+                            var playlist = client?.GetPlaylist(_model[0], _model[1]).Tracks;
+                            if (playlist != null)
+                            {
+                                foreach (var track in playlist)
                                     idsToDownload.Add(track.Id);
-                        }
-                    });
-                    taskAlbum.Start();
-                    taskAlbum.Wait();
-                    break;
-                case YandexParser.IDType.Playlist:
-                    
-                    Task taskPlaylist = new Task(() =>
-                    {
-                        // ParseURL encodes a playlist as owner#number, so for users/u1/playlists/3
-                        // the id u1#3 splits into GetPlaylist("u1", "3").
-                        var _model = model.id.Split('#');
-                        var playlist = client?.GetPlaylist(_model[0], _model[1]).Tracks;
-                        if (playlist != null)
-                        {
-                            foreach (var track in playlist)
-                                idsToDownload.Add(track.Id);
-                        }
-                    });
-                    taskPlaylist.Start();
-                    taskPlaylist.Wait();
-                    break;
-                default:
+                            }
+                        });
+                        taskPlaylist.Start();
+                        taskPlaylist.Wait();
+                        break;
+                    default:
 
-                    break;
+                        break;
+                }
+            }
+            catch (AggregateException ex)
+            {
+                Form1.Logger.Error(ex);
+                MessageBox.Show("Произошла ошибка " + ex.InnerException?.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             FolderBrowserDialog dialog = new FolderBrowserDialog();
@@ -246,7 +256,7 @@ namespace MusicBox.YandexMusic
             // FormClosing.
             Task.Factory.StartNew(() =>
             {
-                currentTask = new Task(async () =>
+                currentTask = Task.Run(async () =>
                 {
                     await DownloadFiles(dialog.SelectedPath);
                     Invoke(new Action(() =>
@@ -259,7 +269,6 @@ namespace MusicBox.YandexMusic
                     }));
                     currentTask = null;
                 });
-                currentTask.Start();
             });            
         }
 
@@ -343,8 +352,11 @@ namespace MusicBox.YandexMusic
                     // so 0.5 becomes 50; the update is marshalled because the progress callback
                     // may not arrive on the UI thread.
                     progressHandler.ProgressChanged += (_, v) =>
-
-                    progressBar1.Invoke(()=> progressBar1.Value = (int)(v*100));
+                    {
+                        try { progressBar1.Invoke(()=> progressBar1.Value = (int)(v*100)); }
+                        // Saving goes on when the window is closed anyway, and its bar is then gone.
+                        catch (InvalidOperationException) { }
+                    };
 
                     using (var fl = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None))
                     {

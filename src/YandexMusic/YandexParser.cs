@@ -23,8 +23,8 @@ namespace MusicBox.YandexMusic
                 return (IDType.Incorrect, null);
             }
              // Only the exact https prefix is removed, so any other form of the link falls through
-             // as Incorrect with an empty id.
-             url = url.Replace("https://music.yandex.ru/", "");
+             // as Incorrect with an empty id; a query and a trailing slash are dropped.
+             url = url.Replace("https://music.yandex.ru/", "").Split('?')[0].TrimEnd('/');
              
             if (url.StartsWith("users"))
             {

@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -226,19 +227,26 @@ namespace MusicBox.Tests
             link.Text = "https://music.yandex.ru/users/ivan/playlists/99";
             Assert.StartsWith("Произошла ошибка", Ui.Run(() => Ui.Click(form, "button2")).Single());
 
-            // The playlist holds one track twice, so both saves go to one named pipe and each waits for its reader.
+            // Saving ends on the window's thread, which takes no messages while the test sleeps, so it is
+            // still running when the window is closed.
             var dir = Ui.TempDir();
-            var file = Path.Combine(dir, "Альфа - Первый.mp3");
-            Process.Start("mkfifo", $"\"{file}\"").WaitForExit();
-            void Drain() => Process.Start("dd", $"if=\"{file}\" of=/dev/null status=none").WaitForExit();
-            link.Text = "https://music.yandex.ru/users/ivan/playlists/4";
+            link.Text = "https://music.yandex.ru/album/10/track/101";
             Ui.Run(() => Ui.Click(form, "button2"), path: dir);
-            Drain();
-            var texts = Ui.Run(form.Close);
-            Drain();
+            Thread.Sleep(1000);
+            Assert.Equal(new[] { "" }, Ui.Run(form.Close, answer: DialogResult.No));
+            Ui.Pump(() => link.Text == "");
+
+            // A named pipe holds the next save until it is read, after the window has closed.
+            var file = Path.Combine(dir, "Альфа - Первый.mp3");
+            File.Delete(file);
+            Process.Start("mkfifo", $"\"{file}\"").WaitForExit();
+            link.Text = "https://music.yandex.ru/album/10/track/101";
+            Ui.Run(() => Ui.Click(form, "button2"), path: dir);
+            Thread.Sleep(500);
+            Assert.Equal(new[] { "" }, Ui.Run(form.Close));
+            Process.Start("dd", $"if=\"{file}\" of=/dev/null status=none").WaitForExit();
             var end = DateTime.Now.AddSeconds(1);
             Ui.Pump(() => DateTime.Now > end);
-            Assert.Equal(new[] { "" }, texts);
             Assert.True(form.IsDisposed);
         }
 

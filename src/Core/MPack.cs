@@ -134,6 +134,17 @@ namespace MusicBox.Core
                                                     .ForEach(i => tracks.RemoveAt(i));
         #endregion
         /// <summary>
+        /// Имя файла трека в архиве; трек с другим исходным файлом под тем же именем получает номер
+        /// </summary>
+        private static string GetEntryName(MPTrack track, Dictionary<string, string> existsTracks)
+        {
+            string extension = new FileInfo(track.FileName).Extension;
+            string name = track.Name + extension;
+            for (int i = 1; existsTracks.TryGetValue(name, out string source) && source != track.FileName; i++)
+                name = $"{track.Name} ({i}){extension}";
+            return name;
+        }
+        /// <summary>
         /// Сохраняет пак в zip формат
         /// </summary>
         /// <param name="filename">файл, куда сохранить данные (.mpack|.zip)</param>
@@ -150,9 +161,7 @@ namespace MusicBox.Core
                         Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
                         foreach (MPTrack track in tracks)
                         {
-                            string name = track.Name + new FileInfo(track.FileName).Extension;
-                            for (int i = 1; existsTracks.TryGetValue(name, out string source) && source != track.FileName; i++)
-                                name = $"{track.Name} ({i}){new FileInfo(track.FileName).Extension}";
+                            string name = GetEntryName(track, existsTracks);
                             if (!existsTracks.ContainsKey(name))
                             {
                                 ZipArchiveEntry writerFile = archive.CreateEntry(name);
@@ -413,9 +422,7 @@ namespace MusicBox.Core
                         Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
                         foreach (MPTrack track in tracks)
                         {
-                            string name = track.Name + new FileInfo(track.FileName).Extension;
-                            for (int i = 1; existsTracks.TryGetValue(name, out string source) && source != track.FileName; i++)
-                                name = $"{track.Name} ({i}){new FileInfo(track.FileName).Extension}";
+                            string name = GetEntryName(track, existsTracks);
                             if (!existsTracks.ContainsKey(name))
                             {
                                 ZipArchiveEntry writerFile = archive.CreateEntry(name);

@@ -228,7 +228,7 @@ namespace MusicBox.Core
                         {
                             MPTrack track = tracks[i];
                             var realID = groupID.ToString(d);
-                            if (track.Group.Name == "(default)")
+                            if (track.Group.Name == DefaultGroup)
                             {
                                 groupID++;
                                 trackID = 1;
@@ -343,7 +343,7 @@ namespace MusicBox.Core
                                 foreach (var group in info.Get<JArray>("groups"))
                                 {
                                     TrackGroup sGroup = new((JObject)group);
-                                    if (sGroup.Name == new TrackGroup().Name)
+                                    if (sGroup.Name == DefaultGroup)
                                         sGroup = new TrackGroup();
                                     Groups.Add(sGroup);
                                 }
@@ -526,7 +526,7 @@ namespace MusicBox.Core
             /// <returns>локализованные действия</returns>
             public static string[] LocalizedActions()
             {
-                return new List<string>() { "Остановка", "Дальше", "Случайный трек", "Повторять", "Дальше с задержкой" }.ToArray();
+                return new[] { "Остановка", "Дальше", "Случайный трек", "Повторять", "Дальше с задержкой" };
             }
             /// <summary>
             /// Получить ID действия по его типу
@@ -685,7 +685,7 @@ namespace MusicBox.Core
                 public TrackGroup() { }
                 public TrackGroup(TrackGroup clone)
                 {
-                    Name = new string(clone.Name.ToCharArray());
+                    Name = clone.Name;
                     Color = clone.Color;
                 }
                 public TrackGroup(JObject json)

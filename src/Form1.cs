@@ -50,7 +50,7 @@ namespace MusicBox
         /// <summary>
         /// Включить или выключить элементы окна
         /// </summary>
-        public void SetFromEnabled(bool enabled)
+        public void SetFormEnabled(bool enabled)
         {
             menuStrip1.Enabled = enabled;
             listView1.Enabled = enabled;

@@ -222,12 +222,12 @@ namespace MusicBox.Core
                     {
                         int groupID = 1;
                         int trackID = 1;
-                        string d = "D";
-                        d += tracks.Count.ToString().Length.ToString();
+                        string idFormat = "D";
+                        idFormat += tracks.Count.ToString().Length.ToString();
                         for (int i = 0; i < tracks.Count; i++)
                         {
                             MPTrack track = tracks[i];
-                            var realID = groupID.ToString(d);
+                            var realID = groupID.ToString(idFormat);
                             if (track.Group.Name == DefaultGroup)
                             {
                                 groupID++;
@@ -235,7 +235,7 @@ namespace MusicBox.Core
                             }
                             else
                             {
-                                realID = $"{groupID.ToString(d)}_{trackID++}";
+                                realID = $"{groupID.ToString(idFormat)}_{trackID++}";
                                 if ((i + 1) < tracks.Count && tracks[i + 1].Group.Name != track.Group.Name)
                                 {
                                     groupID++;
@@ -514,7 +514,7 @@ namespace MusicBox.Core
                 Random,
                 NextDelay,
             }
-            private TrackActions actions;
+            private TrackActions action;
             /// <summary>
             /// Играется ли сейчас трек (актуально для backup)
             /// </summary>
@@ -585,12 +585,12 @@ namespace MusicBox.Core
             /// </summary>
             public TrackActions Action
             {
-                get => actions;
+                get => action;
                 set
                 {
-                    if (actions == value)
+                    if (action == value)
                         return;
-                    actions = value;
+                    action = value;
                     if (value == TrackActions.NextDelay)
                     {
                         Delay = Properties.Settings.Default.DefaultDelay;

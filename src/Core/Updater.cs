@@ -22,17 +22,17 @@ namespace MusicBox.Core
         public static async void Check(Form1 parent)
         {
             // check and download updater
-            var pPaht = AppDomain.CurrentDomain.BaseDirectory;
+            var pPath = AppDomain.CurrentDomain.BaseDirectory;
             try
             {
-                if (new DirectoryInfo(pPaht).GetFiles("*.exe").FirstOrDefault(x => x.Name.StartsWith("FennozoUpdater")) == null)
+                if (new DirectoryInfo(pPath).GetFiles("*.exe").FirstOrDefault(x => x.Name.StartsWith("FennozoUpdater")) == null)
                 {
-                    Directory.CreateDirectory(Path.Combine(pPaht, "updates"));
-                    var fileUpdater = Path.Combine(pPaht, "updates", "updater.zip");
+                    Directory.CreateDirectory(Path.Combine(pPath, "updates"));
+                    var fileUpdater = Path.Combine(pPath, "updates", "updater.zip");
                     if (!await DownloadFile(UpdaterFilesURL, fileUpdater))
                         return;
-                    UnzipFile(fileUpdater, pPaht);
-                    using StreamWriter s = new StreamWriter(Path.Combine(pPaht, "UpdateConfig.json"));
+                    UnzipFile(fileUpdater, pPath);
+                    using StreamWriter s = new StreamWriter(Path.Combine(pPath, "UpdateConfig.json"));
 
                     JObject update = new()
                     {
@@ -63,16 +63,16 @@ namespace MusicBox.Core
                     if (MessageBox.Show("Найдена новая версия. Скачать и обновить?", parent.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                     {
                         var fileName = link.Substring(link.LastIndexOf('/') + 1);
-                        var updatesDir = Path.Combine(pPaht, "updates");
+                        var updatesDir = Path.Combine(pPath, "updates");
                         var updateFile = Path.Combine(updatesDir, fileName);
                         if (!IsInsideDirectory(updatesDir, updateFile))
                             throw new Exception();
                         parent.SetState("Загрузка обновления...");
-                        parent.Invoke(() => parent.SetFromEnabled(false));
+                        parent.Invoke(() => parent.SetFormEnabled(false));
                         if (await DownloadFile(link, updateFile, true))
                         {
                             onProgressChanged?.Invoke(0);
-                            Process.Start(Path.Combine(pPaht, "FennozoUpdater.exe"), $"-pid={Process.GetCurrentProcess().Id} -md5={md5}");
+                            Process.Start(Path.Combine(pPath, "FennozoUpdater.exe"), $"-pid={Process.GetCurrentProcess().Id} -md5={md5}");
                             parent.Invoke(() =>
                             {
                                 parent.ForceClose = true;
@@ -89,7 +89,7 @@ namespace MusicBox.Core
                 parent.Invoke(() =>
                 {
                     parent.SetState("Ошибка обновления");
-                    parent.SetFromEnabled(true);
+                    parent.SetFormEnabled(true);
                 });
             }
         }

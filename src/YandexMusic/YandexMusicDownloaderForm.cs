@@ -191,11 +191,11 @@ namespace MusicBox.YandexMusic
                         // done; its volumes are nested track lists, flattened here into one id list.
                         Task taskAlbum = new Task(() =>
                         {
-                            var album = client?.GetAlbum(model.id)?.WithTracks().Volumes;
-                            if (album != null)
+                            var volumes = client?.GetAlbum(model.id)?.WithTracks().Volumes;
+                            if (volumes != null)
                             {
-                                foreach (var album2 in album)
-                                    foreach (var track in album2)
+                                foreach (var volume in volumes)
+                                    foreach (var track in volume)
                                         idsToDownload.Add(track.Id);
                             }
                         });

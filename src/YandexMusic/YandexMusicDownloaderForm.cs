@@ -22,11 +22,11 @@ using Yandex.Music.Client.Extensions;
 
 namespace MusicBox.YandexMusic
 {
-    public class YandexMusicDownloaderForm : System.Windows.Forms.Form
+    public class YandexMusicDownloaderForm : Form
     {
-        System.Windows.Forms.Form ParentMainForm;
+        Form ParentMainForm;
         YandexMusicClient client;
-        System.Threading.Tasks.Task currentTask;
+        Task currentTask;
         private System.ComponentModel.IContainer components;
         private Label label1;
         private TextBox authStatusTextBox;
@@ -47,7 +47,7 @@ namespace MusicBox.YandexMusic
         /// cleared on each download click, filled by GetDownloadTracks and read by DownloadFiles.
         /// </summary>
         List<(string Name, string URL)?> downloadLinks= new List<(string Name, string URL)?>();
-        public YandexMusicDownloaderForm(System.Windows.Forms.Form parent)
+        public YandexMusicDownloaderForm(Form parent)
         {
             InitializeComponent();
             Text = parent.Text + " [YM_Beta]";
@@ -90,7 +90,7 @@ namespace MusicBox.YandexMusic
             }
         }
 
-        private void YandexMusicDownloaderForm_Load(object sender, System.EventArgs e)
+        private void YandexMusicDownloaderForm_Load(object sender, EventArgs e)
         {
             textBox1.Focus();
             CheckAuth();

@@ -66,16 +66,14 @@ namespace MusicBox
             }
             // Resetting the colour clears the pink mark once the field is corrected.
             textBox1.BackColor = Color.White;
-            string nm = textBox1.Text;
             if (string.IsNullOrEmpty(textBox2.Text) || string.IsNullOrWhiteSpace(textBox2.Text))
             {
                 textBox2.BackColor = Color.Pink;
                 return;
             }
             textBox2.BackColor = Color.White;
-            string cont = textBox2.Text;
             // With the box ticked, the whole log file is read here; a missing log is sent empty.
-            SendReport(nm, cont, richTextBox1.Text, checkBox1.Checked ? Base64EncodeFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", "debug.log")) : "");
+            SendReport(textBox1.Text, textBox2.Text, richTextBox1.Text, checkBox1.Checked ? Base64EncodeFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", "debug.log")) : "");
         }
 
         /// <summary>

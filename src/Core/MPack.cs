@@ -145,6 +145,32 @@ namespace MusicBox.Core
             return name;
         }
         /// <summary>
+        /// Записывает файлы треков в архив, каждый исходный файл один раз, и возвращает треки для info.json
+        /// </summary>
+        private JArray WriteTracks(ZipArchive archive)
+        {
+            JArray tracksArray = new();
+            Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
+            foreach (MPTrack track in tracks)
+            {
+                string name = GetEntryName(track, existsTracks);
+                if (!existsTracks.ContainsKey(name))
+                {
+                    ZipArchiveEntry writerFile = archive.CreateEntry(name);
+                    byte[] data = File.ReadAllBytes(track.FileName);
+                    using (BinaryWriter writer = new BinaryWriter(writerFile.Open()))
+                    {
+                        writer.Write(data);
+                    }
+                    existsTracks.Add(name, track.FileName);
+                }
+                MPTrack cloneTrack = new(track);
+                cloneTrack.FileName = name;
+                tracksArray.Add(cloneTrack.ToJObject());
+            }
+            return tracksArray;
+        }
+        /// <summary>
         /// Сохраняет пак в zip формат
         /// </summary>
         /// <param name="filename">файл, куда сохранить данные (.mpack|.zip)</param>
@@ -157,25 +183,7 @@ namespace MusicBox.Core
                 {
                     using (ZipArchive archive = new(zipFile, ZipArchiveMode.Create))
                     {
-                        JArray tracksArray = new();
-                        Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
-                        foreach (MPTrack track in tracks)
-                        {
-                            string name = GetEntryName(track, existsTracks);
-                            if (!existsTracks.ContainsKey(name))
-                            {
-                                ZipArchiveEntry writerFile = archive.CreateEntry(name);
-                                byte[] data = File.ReadAllBytes(track.FileName);
-                                using (BinaryWriter writer = new BinaryWriter(writerFile.Open()))
-                                {
-                                    writer.Write(data);
-                                }
-                                existsTracks.Add(name, track.FileName);
-                            }
-                            MPTrack cloneTrack = new(track);
-                            cloneTrack.FileName = name;
-                            tracksArray.Add(cloneTrack.ToJObject());
-                        }
+                        JArray tracksArray = WriteTracks(archive);
                         ZipArchiveEntry infoFile = archive.CreateEntry("info.json");
                         JArray groupsArray = new();
                         foreach (var group in Groups)
@@ -418,28 +426,7 @@ namespace MusicBox.Core
                 {
                     using (ZipArchive archive = new(zipFile, ZipArchiveMode.Create))
                     {
-                        JArray tracksArray = new();
-                        Dictionary<string, string> existsTracks = new(); // имя в архиве -> исходный файл
-                        foreach (MPTrack track in tracks)
-                        {
-                            string name = GetEntryName(track, existsTracks);
-                            if (!existsTracks.ContainsKey(name))
-                            {
-                                ZipArchiveEntry writerFile = archive.CreateEntry(name);
-                                byte[] data = File.ReadAllBytes(track.FileName);
-                                using (BinaryWriter writer = new(writerFile.Open()))
-                                {
-                                    writer.Write(data);
-
-                                }
-                                existsTracks.Add(name, track.FileName);
-                            }
-                            MPTrack cloneTrack = new(track)
-                            {
-                                FileName = name
-                            };
-                            tracksArray.Add(cloneTrack.ToJObject());
-                        }
+                        JArray tracksArray = WriteTracks(archive);
                         ZipArchiveEntry infoFile = archive.CreateEntry("info.json");
                         using StreamWriter infoWriter = new StreamWriter(infoFile.Open());
                         infoWriter.Write(tracksArray.ToString());
